@@ -38,14 +38,11 @@ namespace Foundry.IntegrationGateway.Components.ZalreMex
             {
                 try
                 {
-                    // ASCII decoding turns every byte above 127 into '?', so the mapping only ever
-                    // sees 7-bit text.
-                    _transform.SourceData = System.Text.Encoding.ASCII.GetString(payload);
+                    _transform.SourceData = System.Text.Encoding.UTF8.GetString(payload);
                     _transform.Transform();
-                    // This line is logged before the write, so it still appears when WriteTo then
-                    // throws.
-                    Starter.ReportConsole($"{payload.Length} bytes read from [{_fromMq.ReadFromQueueName}] - Transformed - {_transform.DestData.Length} bytes written to [{_toMq.WriteToExchangeName}]");
-                    _toMq.WriteTo(System.Text.Encoding.ASCII.GetBytes(_transform.DestData));
+                    var result = System.Text.Encoding.UTF8.GetBytes(_transform.DestData);
+                    _toMq.WriteTo(result);
+                    Starter.ReportConsole($"{payload.Length} bytes read from [{_fromMq.ReadFromQueueName}] - Transformed - {result.Length} bytes written to [{_toMq.WriteToExchangeName}]");
                 }
                 catch (Exception ex)
                 {

@@ -1,0 +1,1 @@
+<name xsl:version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform"><xsl:value-of select="order/customer"/></name>
