@@ -55,8 +55,8 @@ namespace Foundry.IntegrationGateway.Components.ZalreMex
 
         protected override void Stop()
         {
-            _toMq.Dispose();
             _fromMq.Dispose();
+            _toMq.Dispose();
         }
     }
 }
